@@ -26,7 +26,7 @@ namespace BRARETIA.SmartConnector.EcowattApiExtension;
 public class EcowattMonitorExtension : BaseProcessor
 {
     private List<Prompt> _prompts;
-    private Dictionary<int, string> keyValuePairs;
+    private Dictionary<int, string> dailyLevelNames;
     EwsItemManager ewsItemManager;
     public EcowattMonitorExtension()
     {
@@ -53,7 +53,7 @@ public class EcowattMonitorExtension : BaseProcessor
             }
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls |
                        SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
-            keyValuePairs = new Dictionary<int, string>
+            dailyLevelNames = new Dictionary<int, string>
             {
                 { 0, "Ecowatt Daily Level D" },
                 { 1, "Ecowatt Daily Level D1" },
@@ -108,31 +108,31 @@ public class EcowattMonitorExtension : BaseProcessor
     }
     private void PopulateSignalsData(EwsContainerItem folderRoot)
     {
-        var soretedConsumptionDate = ecowattApiHelper.GetConsumptionData().Result.Signals.OrderBy(x => x.Jour);
+        var sortedConsumptionData = ecowattApiHelper.GetConsumptionData().Result.Signals.OrderBy(x => x.Jour);
         string recordedDateTime;
-        CalculateDayLevel(folderRoot, soretedConsumptionDate, out recordedDateTime);
+        CalculateDayLevel(folderRoot, sortedConsumptionData, out recordedDateTime);
         // Do mapping for rest 4 days
-        for (int i = 0; i < soretedConsumptionDate.Count(); i++)
+        for (int i = 0; i < sortedConsumptionData.Count(); i++)
         {
-            var daySignal = soretedConsumptionDate.ElementAt(i);
+            var daySignal = sortedConsumptionData.ElementAt(i);
             
-            string name = keyValuePairs[i] ?? "";
+            string name = dailyLevelNames[i] ?? "";
 
-            EwsContainerItem EwsContainerItem = EwsHelperMethods.CreateFolderIfNotExists(DataAdapter, folderRoot, name, name ?? "");
-            if (EwsContainerItem != null)
+            EwsContainerItem ewsContainerItem = EwsHelperMethods.CreateFolderIfNotExists(DataAdapter, folderRoot, name, name ?? "");
+            if (ewsContainerItem != null)
             {
-                EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, EwsContainerItem, EwsValueTypeEnum.String,
+                EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.String,
                     "Jour", daySignal.Jour, null);
 
-               var valueItem= EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, EwsContainerItem, EwsValueTypeEnum.Int32,
+               var valueItem= EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.Int32,
                     "DValue", daySignal.Dvalue,null, true);
 
-                EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, EwsContainerItem, EwsValueTypeEnum.String,
+                EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.String,
                   "LastRecordedDateTime", recordedDateTime, null);
 
                 if (daySignal.Dvalue == 2 || daySignal.Dvalue == 3)
                 {
-                    RaiseAlarm(EwsContainerItem.AlternateId, EwsContainerItem, valueItem, name, daySignal.Jour, recordedDateTime, daySignal.Dvalue);
+                    RaiseAlarm(ewsContainerItem.AlternateId, ewsContainerItem, valueItem, name, daySignal.Jour, recordedDateTime, daySignal.Dvalue);
                 }
 
                
@@ -141,11 +141,11 @@ public class EcowattMonitorExtension : BaseProcessor
         }
     }
 
-    private void CalculateDayLevel(Mongoose.Ews.Server.Data.EwsContainerItem folderRoot, IOrderedEnumerable<Signal> soretedConsumptionDate, out string recordedDateTime)
+    private void CalculateDayLevel(Mongoose.Ews.Server.Data.EwsContainerItem folderRoot, IOrderedEnumerable<Signal> sortedConsumptionData, out string recordedDateTime)
     {
         try
         {
-            var firstElement = DateTimeOffset.ParseExact(soretedConsumptionDate.First().Jour, "yyyy-MM-ddTHH:mm:sszzz",
+            var firstElement = DateTimeOffset.ParseExact(sortedConsumptionData.First().Jour, "yyyy-MM-ddTHH:mm:sszzz",
                 System.Globalization.CultureInfo.InvariantCulture);
             //timeZone offset
             DateTime currentTimeUTC = DateTime.UtcNow;
@@ -159,22 +159,22 @@ public class EcowattMonitorExtension : BaseProcessor
             recordedDateTime = hourToCompare.ToString("yyyy-MM-ddTHH:mm:ss");
 
             var hourKey = hourToCompare.Hour;
-            var firstIndex = soretedConsumptionDate.First().Values.FirstOrDefault(d => d.Pas == hourKey);
+            var currentHourValue = sortedConsumptionData.First().Values.FirstOrDefault(d => d.Pas == hourKey);
             string name = "EcowattHourlyLevel";
-            Mongoose.Ews.Server.Data.EwsContainerItem EwsContainerItem = EwsHelperMethods.CreateFolderIfNotExists(DataAdapter, folderRoot, "Ecowatt Hourly Level", name);
-            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, EwsContainerItem, EwsValueTypeEnum.Int32,
-                "Pas", firstIndex != null ? firstIndex.Pas : 0, null);
+            Mongoose.Ews.Server.Data.EwsContainerItem ewsContainerItem = EwsHelperMethods.CreateFolderIfNotExists(DataAdapter, folderRoot, "Ecowatt Hourly Level", name);
+            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.Int32,
+                "Pas", currentHourValue != null ? currentHourValue.Pas : 0, null);
 
-            var valueItem= EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, EwsContainerItem, EwsValueTypeEnum.Int32,
-                "HValue", firstIndex != null ? firstIndex.Hvalue : 0, null, true);
+            var valueItem= EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.Int32,
+                "HValue", currentHourValue != null ? currentHourValue.Hvalue : 0, null, true);
 
-            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, EwsContainerItem, EwsValueTypeEnum.String,
+            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.String,
               "LastRecordedDateTime", recordedDateTime, null);
 
             // raise an alarm value is live and value is 2 or 3
-            if (firstIndex.Hvalue == 2 || firstIndex.Hvalue == 3)
+            if (currentHourValue.Hvalue == 2 || currentHourValue.Hvalue == 3)
             {
-                RaiseAlarm(EwsContainerItem.AlternateId, EwsContainerItem, valueItem, "Ecowatt Hourly Level", soretedConsumptionDate.First().Jour, recordedDateTime, firstIndex.Hvalue);
+                RaiseAlarm(ewsContainerItem.AlternateId, ewsContainerItem, valueItem, "Ecowatt Hourly Level", sortedConsumptionData.First().Jour, recordedDateTime, currentHourValue.Hvalue);
             }
 
 
@@ -193,30 +193,30 @@ public class EcowattMonitorExtension : BaseProcessor
             var alarmId = identity + " - Alarm";
             //include name  for alarm title
             var alarmName= entityName+" " + "Alarm";
-            Mongoose.Ews.Server.Data.EwsAlarmItem EwsAlarmItem = DataAdapter.AlarmItems.FirstOrDefault(x => x.AlternateId == alarmId);
-            if (EwsAlarmItem == null && valueItem!=null)
+            Mongoose.Ews.Server.Data.EwsAlarmItem ewsAlarmItem = DataAdapter.AlarmItems.FirstOrDefault(x => x.AlternateId == alarmId);
+            if (ewsAlarmItem == null && valueItem!=null)
             {
                 ewsItemManager.EnsureAlarmItem(alarmId, alarmName, null, valueItem, ewsContainerItem, AlarmTransitionModel.None);
 
                 Logger.LogInfo("Alarm Items created for "+entityName, Array.Empty<object>());
             }
-            else if (EwsAlarmItem != null && EwsAlarmItem.State != EwsAlarmStateEnum.Normal)
+            else if (ewsAlarmItem != null && ewsAlarmItem.State != EwsAlarmStateEnum.Normal)
             {
                 //Reset the alarm state to Reset,if cuurent state is not in reset state
-                Logger.LogInfo("Alarm Item Current State"+ EwsAlarmItem.State.ToString(), Array.Empty<object>());
-                if (EwsAlarmItem.State != EwsAlarmStateEnum.Reset)
+                Logger.LogInfo("Alarm Item Current State"+ ewsAlarmItem.State.ToString(), Array.Empty<object>());
+                if (ewsAlarmItem.State != EwsAlarmStateEnum.Reset)
                 {
-                    ewsItemManager.DataAdapter.ModifyAlarmItemState(EwsAlarmItem, EwsAlarmStateEnum.Reset, entityName+" " + "Alarm Reset", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
+                    ewsItemManager.DataAdapter.ModifyAlarmItemState(ewsAlarmItem, EwsAlarmStateEnum.Reset, entityName+" " + "Alarm Reset", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
                 }
                 //Activate the alarm only if state is not Active
-                if (EwsAlarmItem.State!=EwsAlarmStateEnum.Active)
+                if (ewsAlarmItem.State!=EwsAlarmStateEnum.Active)
                 {
-                    ewsItemManager.DataAdapter.ModifyAlarmItemState(EwsAlarmItem, EwsAlarmStateEnum.Active, $"{entityName} Alarm Activated for day {eventDateTime}, forecast value is {forecastValue}, recorded at {recordedDateTime}", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
+                    ewsItemManager.DataAdapter.ModifyAlarmItemState(ewsAlarmItem, EwsAlarmStateEnum.Active, $"{entityName} Alarm Activated for day {eventDateTime}, forecast value is {forecastValue}, recorded at {recordedDateTime}", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
                 }
             }
-            else if (EwsAlarmItem != null && EwsAlarmItem.State == EwsAlarmStateEnum.Normal)
+            else if (ewsAlarmItem != null && ewsAlarmItem.State == EwsAlarmStateEnum.Normal)
             {
-                ewsItemManager.DataAdapter.ModifyAlarmItemState(EwsAlarmItem, EwsAlarmStateEnum.Active, $"{entityName} Alarm Activated for day {eventDateTime}, forecast value is {forecastValue}, recorded at {recordedDateTime}", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
+                ewsItemManager.DataAdapter.ModifyAlarmItemState(ewsAlarmItem, EwsAlarmStateEnum.Active, $"{entityName} Alarm Activated for day {eventDateTime}, forecast value is {forecastValue}, recorded at {recordedDateTime}", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
             }
             else
             {
