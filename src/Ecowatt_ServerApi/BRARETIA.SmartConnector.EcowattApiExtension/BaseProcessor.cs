@@ -70,7 +70,7 @@ namespace BRARETIA.SmartConnector.EcowattApiExtension
             }
             catch (Exception)
             {
-                return Mongoose.Ews.Server.Data.EwsServerDataAdapter.ConnectExisting(EcowattEwsServer.ServerName, EcowattEwsServer.Username, EcowattEwsServer.Password);
+                return EwsServerDataAdapter.ConnectExisting(EcowattEwsServer.ServerName, EcowattEwsServer.Username, EcowattEwsServer.Password);
             }
         }
         protected Prompt CreateCannotConnectPrompt()

@@ -141,7 +141,7 @@ public class EcowattMonitorExtension : BaseProcessor
         }
     }
 
-    private void CalculateDayLevel(Mongoose.Ews.Server.Data.EwsContainerItem folderRoot, IOrderedEnumerable<Signal> sortedConsumptionData, out string recordedDateTime)
+    private void CalculateDayLevel(EwsContainerItem folderRoot, IOrderedEnumerable<Signal> sortedConsumptionData, out string recordedDateTime)
     {
         try
         {
@@ -149,7 +149,7 @@ public class EcowattMonitorExtension : BaseProcessor
                 System.Globalization.CultureInfo.InvariantCulture);
             //timeZone offset
             DateTime currentTimeUTC = DateTime.UtcNow;
-            TimeSpan timeZoneOffset = TimeSpan.Parse(firstElement.Offset.ToString());
+            TimeSpan timeZoneOffset = firstElement.Offset;
             DateTime currentTimeZoneTime = currentTimeUTC + timeZoneOffset;
 
             var hourToCompare = DateTimeOffset.ParseExact(currentTimeZoneTime.ToString("yyyy-MM-dd'T'HH:mm:ss",
@@ -161,7 +161,7 @@ public class EcowattMonitorExtension : BaseProcessor
             var hourKey = hourToCompare.Hour;
             var currentHourValue = sortedConsumptionData.First().Values.FirstOrDefault(d => d.Pas == hourKey);
             string name = "EcowattHourlyLevel";
-            Mongoose.Ews.Server.Data.EwsContainerItem ewsContainerItem = EwsHelperMethods.CreateFolderIfNotExists(DataAdapter, folderRoot, "Ecowatt Hourly Level", name);
+            EwsContainerItem ewsContainerItem = EwsHelperMethods.CreateFolderIfNotExists(DataAdapter, folderRoot, "Ecowatt Hourly Level", name);
             EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, ewsContainerItem, EwsValueTypeEnum.Int32,
                 "Pas", currentHourValue != null ? currentHourValue.Pas : 0, null);
 
@@ -186,27 +186,27 @@ public class EcowattMonitorExtension : BaseProcessor
         }
     }
 
-    private void RaiseAlarm(string identity, Mongoose.Ews.Server.Data.EwsContainerItem ewsContainerItem, EwsValueItem valueItem, string entityName, string eventDateTime, string recordedDateTime, int forecastValue)
+    private void RaiseAlarm(string identity, EwsContainerItem ewsContainerItem, EwsValueItem valueItem, string entityName, string eventDateTime, string recordedDateTime, int forecastValue)
     {
         try
         {
             var alarmId = identity + " - Alarm";
             //include name  for alarm title
-            var alarmName= entityName+" " + "Alarm";
-            Mongoose.Ews.Server.Data.EwsAlarmItem ewsAlarmItem = DataAdapter.AlarmItems.FirstOrDefault(x => x.AlternateId == alarmId);
+            var alarmName= entityName+" Alarm";
+            EwsAlarmItem ewsAlarmItem = DataAdapter.AlarmItems.FirstOrDefault(x => x.AlternateId == alarmId);
             if (ewsAlarmItem == null && valueItem!=null)
             {
                 ewsItemManager.EnsureAlarmItem(alarmId, alarmName, null, valueItem, ewsContainerItem, AlarmTransitionModel.None);
 
-                Logger.LogInfo("Alarm Items created for "+entityName, Array.Empty<object>());
+                Logger.LogInfo("Alarm Items created for "+entityName);
             }
             else if (ewsAlarmItem != null && ewsAlarmItem.State != EwsAlarmStateEnum.Normal)
             {
                 //Reset the alarm state to Reset,if cuurent state is not in reset state
-                Logger.LogInfo("Alarm Item Current State"+ ewsAlarmItem.State.ToString(), Array.Empty<object>());
+                Logger.LogInfo("Alarm Item Current State"+ ewsAlarmItem.State.ToString());
                 if (ewsAlarmItem.State != EwsAlarmStateEnum.Reset)
                 {
-                    ewsItemManager.DataAdapter.ModifyAlarmItemState(ewsAlarmItem, EwsAlarmStateEnum.Reset, entityName+" " + "Alarm Reset", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
+                    ewsItemManager.DataAdapter.ModifyAlarmItemState(ewsAlarmItem, EwsAlarmStateEnum.Reset, entityName+" Alarm Reset", EwsAlarmAcknowledgeableEnum.Acknowledgeable);
                 }
                 //Activate the alarm only if state is not Active
                 if (ewsAlarmItem.State!=EwsAlarmStateEnum.Active)
@@ -220,7 +220,7 @@ public class EcowattMonitorExtension : BaseProcessor
             }
             else
             {
-                Logger.LogInfo("Alarm Item received no action was done", Array.Empty<object>());
+                Logger.LogInfo("Alarm Item received no action was done");
             }
 
 
